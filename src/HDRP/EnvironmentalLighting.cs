@@ -114,15 +114,15 @@ namespace Brivatia.HDRP
 
                 // Clears the override flag so the copied resolution is not blended as an override.
                 shadowResolution.overrideState = false;
-                // Enum and stored level differ by one, matching the minus one in SetLightValues: a
-                // stored level of 2 becomes enum value 2 here, but enum value 2 is written back as
-                // level 1. Copying and applying therefore do not round trip.
-                shadowResolution.value = (ShadowResolutionEnum)(hdLightData.shadowResolution.level);
+                // Enum value is the stored level plus one, matching the minus one in SetLightValues,
+                // so a stored level of 2 becomes enum value 3 and is written back as level 2.
+                shadowResolution.value = (ShadowResolutionEnum)(hdLightData.shadowResolution.level + 1);
                 useContactShadows.value = hdLightData.useContactShadow.@override;
                 // Cleared after the value is set, so the copied contact shadow flag does not take
                 // part in blending.
                 useContactShadows.overrideState = false;
-                contactShadowLevel.value = (ContactShadowEnum)(hdLightData.useContactShadow.level);
+                // Same offset as for shadow resolution: level 1 becomes enum value 2.
+                contactShadowLevel.value = (ContactShadowEnum)(hdLightData.useContactShadow.level + 1);
                 slopeBias.value = hdLightData.slopeBias;
                 normalBias.value = hdLightData.normalBias;
                 shadowDimmer.value = hdLightData.shadowDimmer;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -119,10 +120,11 @@ namespace Brivatia.HDRP
         static Vector4 parseFromMatch(Group group)
         {
             // Only the first three numbers of each row are read. With fewer than three, or text
-            // that is not a number, this throws. Parsing uses the current culture's number format.
-            var x = Single.Parse(group.Captures[0].Value);
-            var y = Single.Parse(group.Captures[1].Value);
-            var z = Single.Parse(group.Captures[2].Value);
+            // that is not a number, this throws. Parsing uses the invariant culture, as the regex
+            // only lets '.' be the decimal point.
+            var x = Single.Parse(group.Captures[0].Value, CultureInfo.InvariantCulture);
+            var y = Single.Parse(group.Captures[1].Value, CultureInfo.InvariantCulture);
+            var z = Single.Parse(group.Captures[2].Value, CultureInfo.InvariantCulture);
             return new Vector4(x, y, z);
         }
 

@@ -53,4 +53,46 @@ namespace Brivatia.HDRP
             }
         }
     }
+
+    [Serializable]
+    public sealed class GameObjectParameter : VolumeParameter<GameObject>
+    {
+        public GameObjectParameter(GameObject value, bool overrideState = false)
+            : base(value, overrideState) { }
+    }
+
+    /// <summary>
+    /// One above the HDRP shadow resolution level: High is 3, for level 2.
+    /// </summary>
+    public enum ShadowResolutionEnum
+    {
+        Low = 1,
+        Medium = 2,
+        High = 3,
+        Ultra = 4
+    }
+
+    [Serializable]
+    public sealed class ShadowResolutionParameter : VolumeParameter<ShadowResolutionEnum>
+    {
+        public ShadowResolutionParameter(ShadowResolutionEnum value, bool overrideState = false)
+            : base(value, overrideState) { }
+    }
+
+    /// <summary>
+    /// One above the HDRP contact shadow level: Medium is 2, for level 1.
+    /// </summary>
+    public enum ContactShadowEnum
+    {
+        Low = 1,
+        Medium = 2,
+        High = 3
+    }
+
+    [Serializable]
+    public sealed class ContactShadowParameter : VolumeParameter<ContactShadowEnum>
+    {
+        public ContactShadowParameter(ContactShadowEnum value, bool overrideState = false)
+            : base(value, overrideState) { }
+    }
 }
