@@ -165,25 +165,25 @@ namespace Brivatia.Example
             Print("material destroyed", material == null);
         }
 
-        static ShapeVolume AddShapeVolume(string name, Vector3 position, Action<ShapeVolume> setup)
+        static T AddShapeVolume<T>(string name, Vector3 position, Action<T> setup) where T : ShapeVolume
         {
             var volumeObj = new GameObject(name);
             volumeObj.transform.position = position;
-            var volume = volumeObj.AddComponent<ShapeVolume>();
+            var volume = volumeObj.AddComponent<T>();
             setup(volume);
             volumeObj.SendMessage("Start");
             return volume;
         }
 
-        static void PrintShapeVolumes()
+        static void PrintShapeVolumes(string arrays, List<ShapeVolume> visibleVolumes)
         {
-            var types = Shader.GetGlobalFloatArray("_GLOBAL_SV_Types");
-            var data = Shader.GetGlobalVectorArray("_GLOBAL_SV_Data");
-            var values = Shader.GetGlobalVectorArray("_GLOBAL_SV_Values");
-            var transforms = Shader.GetGlobalMatrixArray("_GLOBAL_SV_Transforms");
-            int inUse = ShapeVolumeManager.visibleVolumes.Count;
+            var types = Shader.GetGlobalFloatArray($"{arrays}_Types");
+            var data = Shader.GetGlobalVectorArray($"{arrays}_Data");
+            var values = Shader.GetGlobalVectorArray($"{arrays}_Values");
+            var transforms = Shader.GetGlobalMatrixArray($"{arrays}_Transforms");
+            int inUse = visibleVolumes.Count;
             for (int i = 0; i < inUse; i++)
-                Console.WriteLine($"slot {i}: {ShapeVolumeManager.visibleVolumes[i].gameObject.name}, type {types[i]}, data {data[i]}, value {values[i]}, world to local {transforms[i]}");
+                Console.WriteLine($"slot {i}: {visibleVolumes[i].gameObject.name}, type {types[i]}, data {data[i]}, value {values[i]}, world to local {transforms[i]}");
             Console.WriteLine($"slot {inUse}: empty, type {types[inUse]}, radius {data[inUse].x}, value {values[inUse]}");
         }
 
@@ -192,17 +192,22 @@ namespace Brivatia.Example
             Console.WriteLine("== Shape Volumes");
             Application.isPlaying = true;
             new GameObject("Shape Volume Manager").AddComponent<ShapeVolumeManager>();
+            new GameObject("Fog Manager").AddComponent<FogManager>();
             var camera = new GameObject("Main Camera").AddComponent<Camera>();
-            var sphere = AddShapeVolume("Sphere", new Vector3(0f, 0f, 10f), v => { v.radius = 2f; v.value = new Color(1f, 0f, 0f); v.sortingOrder = 1; });
-            AddShapeVolume("Rounded Box", new Vector3(3f, 0f, 15f), v => { v.shape = ShapeVolume.Shape.Box; v.rounded = true; v.boxSize = new Vector3(2f, 1f, 3f); v.transform.rotation = Quaternion.Euler(0f, 45f, 0f); });
-            AddShapeVolume("Subtractive Sphere", new Vector3(-2f, 0f, 8f), v => { v.subtractive = true; v.hardness = 0.5f; v.sortingOrder = -1; });
-            AddShapeVolume("Behind Camera", new Vector3(0f, 0f, -10f), v => v.radius = 1f);
+            var sphere = AddShapeVolume<ShapeVolume>("Sphere", new Vector3(0f, 0f, 10f), v => { v.radius = 2f; v.value = new Color(1f, 0f, 0f); v.sortingOrder = 1; });
+            AddShapeVolume<ShapeVolume>("Rounded Box", new Vector3(3f, 0f, 15f), v => { v.shape = ShapeVolume.Shape.Box; v.rounded = true; v.boxSize = new Vector3(2f, 1f, 3f); v.transform.rotation = Quaternion.Euler(0f, 45f, 0f); });
+            AddShapeVolume<ShapeVolume>("Subtractive Sphere", new Vector3(-2f, 0f, 8f), v => { v.subtractive = true; v.hardness = 0.5f; v.sortingOrder = -1; });
+            AddShapeVolume<ShapeVolume>("Behind Camera", new Vector3(0f, 0f, -10f), v => v.radius = 1f);
+            AddShapeVolume<FogVolume>("Fog Box", new Vector3(0f, 2f, 12f), v => { v.shape = ShapeVolume.Shape.Box; v.boxSize = new Vector3(4f, 1f, 4f); v.value = new Color(0.5f, 0.5f, 0.6f, 0.3f); });
             RenderPipelineManager.BeginCameraRendering(new ScriptableRenderContext(), camera);
-            PrintShapeVolumes();
+            PrintShapeVolumes("_GLOBAL_SV", ShapeVolumeManager.visibleVolumes);
 
             Console.WriteLine("-- Sphere disabled");
             sphere.enabled = false;
-            PrintShapeVolumes();
+            PrintShapeVolumes("_GLOBAL_SV", ShapeVolumeManager.visibleVolumes);
+
+            Console.WriteLine("-- the derived Fog Manager's _FOG arrays");
+            PrintShapeVolumes("_FOG", FogManager.visibleFogVolumes);
         }
 
         static void Main()

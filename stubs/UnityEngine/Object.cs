@@ -198,10 +198,20 @@ namespace UnityEngine
             return gameObject.GetComponent<T>();
         }
 
+        /// <summary>
+        /// As in Unity, the nearest class that declares the method, public or not, supplies it.
+        /// </summary>
         internal void CallMessage(string methodName)
         {
-            var method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-            method?.Invoke(this, null);
+            for (var type = GetType(); type != null; type = type.BaseType)
+            {
+                var method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                if (method != null)
+                {
+                    method.Invoke(this, null);
+                    return;
+                }
+            }
         }
     }
 

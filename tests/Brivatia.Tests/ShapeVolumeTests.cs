@@ -1,4 +1,5 @@
 using System;
+using Brivatia.Example;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Xunit;
@@ -25,9 +26,14 @@ namespace Brivatia.Tests
 
         static ShapeVolume Add(Vector3 position, Action<ShapeVolume> setup = null)
         {
+            return Add<ShapeVolume>(position, setup);
+        }
+
+        static T Add<T>(Vector3 position, Action<T> setup = null) where T : ShapeVolume
+        {
             var volumeObj = new GameObject("Volume");
             volumeObj.transform.position = position;
-            var volume = volumeObj.AddComponent<ShapeVolume>();
+            var volume = volumeObj.AddComponent<T>();
             setup?.Invoke(volume);
             volumeObj.SendMessage("Start");
             return volume;
@@ -110,6 +116,26 @@ namespace Brivatia.Tests
             Assert.Empty(ShapeVolumeManager.visibleVolumes);
             Render(sceneView);
             Assert.Equal(new[] { volume }, ShapeVolumeManager.visibleVolumes);
+        }
+
+        [Fact]
+        public void ADerivedVolumeReachesOnlyTheManagerItNames()
+        {
+            var fogManagerObj = new GameObject("Fog Manager");
+            fogManagerObj.AddComponent<FogManager>();
+            var plain = Add(new Vector3(0f, 0f, 5f));
+            var fog = Add<FogVolume>(new Vector3(0f, 0f, 6f), v => { v.shape = ShapeVolume.Shape.Box; v.rounded = true; v.boxSize = new Vector3(1f, 2f, 3f); v.value = new Color(0f, 0f, 1f, 0.5f); });
+
+            Render();
+            UnityEngine.Object.DestroyImmediate(fogManagerObj);
+
+            Assert.Equal(new ShapeVolume[] { fog }, FogManager.visibleFogVolumes);
+            Assert.Equal(1f, Shader.GetGlobalFloatArray("_FOG_Types")[0]);
+            Assert.Equal(new Vector4(1f, 2f, 3f, 0.01f), Shader.GetGlobalVectorArray("_FOG_Data")[0]);
+            Assert.Equal(new Vector4(0f, 0f, 1f, 0.5f), Shader.GetGlobalVectorArray("_FOG_Values")[0]);
+            Assert.Equal(-6f, Shader.GetGlobalMatrixArray("_FOG_Transforms")[0][2, 3], 4);
+            Assert.Equal(new[] { plain }, ShapeVolumeManager.visibleVolumes);
+            Assert.Equal(new Vector4(0.001f, 0f, 0f, 0f), Data[1]);
         }
 
         [Fact]
