@@ -150,6 +150,7 @@ namespace Brivatia.Example
             Print("_HorizonColour", material.GetColor("_HorizonColour"));
             Print("_HorizonOffset", material.GetFloat("_HorizonOffset"));
             Print("_FalloffPosterizeStepsRecp", material.GetFloat("_FalloffPosterizeStepsRecp"));
+            Print("_PrimaryGradient", material.GetMatrix("_PrimaryGradient"));
             Print("_GradientColour", material.GetTexture("_GradientColour").name);
             Print("_SkyIntensity", material.GetFloat("_SkyIntensity"));
             Print("camera: _SunlightDirection (from the sun light)", properties.GetVector("_SunlightDirection"));

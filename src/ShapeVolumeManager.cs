@@ -61,9 +61,9 @@ namespace Brivatia
             // enabled manager takes over the static instance.
             if (Application.isPlaying && SVInstance != null && SVInstance != this)
             {
-                // Registered and visible lists are static and shared, so clearing them here also
-                // affects the surviving instance.
-                RegisteredVolumes.Clear();
+                // Registered and visible lists are static and shared with the surviving instance,
+                // so only destroyed or disabled volumes leave the registered list here.
+                RegisteredVolumes.RemoveAll(volume => !volume || !volume.isActiveAndEnabled);
                 VisibleVolumes.Clear();
                 UpdateShapeVolumes();
                 SVInstance.OnInstanceReplace(this);
@@ -79,9 +79,9 @@ namespace Brivatia
         protected virtual void OnEnable()
         {
             SingletonInitialization();
-            // Clears the lists on enable; volumes register again through their own OnEnable
-            // events.
-            RegisteredVolumes.Clear();
+            // Drops destroyed or disabled volumes on enable. Volumes that stayed enabled do not
+            // register again, so they are kept; the visible list is rebuilt on the next render.
+            RegisteredVolumes.RemoveAll(volume => !volume || !volume.isActiveAndEnabled);
             VisibleVolumes.Clear();
             RenderPipelineManager.beginCameraRendering += VolumeVisibilityCheck;
             RegisterShapeVolumeEvent.Subscribe(OnShapeVolumeRegister);

@@ -185,6 +185,7 @@ namespace Brivatia.HDRP
                 // Enum value minus one gives the level index, for example enum 3 gives level 2.
                 hdLightData.shadowResolution.level = (int)comp.shadowResolution.value - 1;
                 hdLightData.useContactShadow.useOverride = false;
+                hdLightData.useContactShadow.@override = comp.useContactShadows.value;
                 // Same offset as for shadow resolution: enum 2 gives level 1.
                 hdLightData.useContactShadow.level = (int)comp.contactShadowLevel.value - 1;
                 hdLightData.slopeBias = comp.slopeBias.value;
@@ -252,12 +253,13 @@ namespace Brivatia.HDRP
                         for (int i = 0; i < fields.Length; i++)
                         {
                             // Every public Light field is copied in declaration order, so when
-                            // there are several the last one wins. A null field is passed on as
-                            // null.
+                            // there are several the last one wins. A null field, or a destroyed
+                            // light, is passed over.
                             if (fields[i].FieldType == typeof(Light))
                             {
                                 var parameters = fields[i].GetValue(comp) as Light;
-                                SetVolumeParameterValues(parameters);
+                                if (parameters)
+                                    SetVolumeParameterValues(parameters);
                             }
                         }
                     }

@@ -224,8 +224,10 @@ namespace Brivatia.HDRP
                                     var lightObj = item2.GetValue(item) as Light;
 
                                     // Writes into this component's own parameters, not into the
-                                    // blended state that is applied below.
-                                    SetVolumeParameterValues(lightObj);
+                                    // blended state that is applied below. A field left
+                                    // unassigned, or holding a destroyed light, is passed over.
+                                    if (lightObj)
+                                        SetVolumeParameterValues(lightObj);
                                 }
                             }
                         }

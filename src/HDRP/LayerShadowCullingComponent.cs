@@ -15,11 +15,20 @@ namespace Brivatia.HDRP
     public class LayerShadowCullingComponent : ScriptableObject
     {
         [SerializeField]
-        public List<LightLayerCullSetting> lightLayerCullSettings;
+        public List<LightLayerCullSetting> lightLayerCullSettings = new List<LightLayerCullSetting>();
 
         private float[] m_shadowCullDistances = new float[32];
 
         private void OnValidate()
+        {
+            GenerateShadowCullingArray();
+        }
+
+        /// <summary>
+        /// The distance array is not serialized and OnValidate runs only in the editor, so a loaded
+        /// asset builds it here.
+        /// </summary>
+        private void OnEnable()
         {
             GenerateShadowCullingArray();
         }

@@ -11,22 +11,32 @@ namespace Brivatia.HDRP
             : base(value, overrideState) { }
 
         /// <summary>
-        /// The blend is written into the coefficients of from. If either side is null, nothing is
-        /// blended.
+        /// Owned by this parameter, so blending never writes into a shared gradient asset.
+        /// </summary>
+        GradientCoefficients m_Blend;
+
+        /// <summary>
+        /// The blend is written into this parameter's own coefficients, which become its value. If
+        /// from is null, to is taken as it is; if to is null, nothing is blended.
         /// </summary>
         public sealed override void Interp(GradientCoefficients from, GradientCoefficients to, float t)
         {
             if (to == null || from == null)
             {
+                if (from == null)
+                    m_Value = to;
                 return;
             }
             else
             {
+                if (m_Blend == null)
+                    m_Blend = ScriptableObject.CreateInstance<GradientCoefficients>();
                 // Each channel's four coefficients are lerped component-wise. For example, t = 0.5
                 // gives the midpoint of each channel.
-                from.CoeffRed = Vector4.Lerp(from.CoeffRed, to.CoeffRed, t);
-                from.CoeffGreen = Vector4.Lerp(from.CoeffGreen, to.CoeffGreen, t);
-                from.CoeffBlue = Vector4.Lerp(from.CoeffBlue, to.CoeffBlue, t);
+                m_Blend.CoeffRed = Vector4.Lerp(from.CoeffRed, to.CoeffRed, t);
+                m_Blend.CoeffGreen = Vector4.Lerp(from.CoeffGreen, to.CoeffGreen, t);
+                m_Blend.CoeffBlue = Vector4.Lerp(from.CoeffBlue, to.CoeffBlue, t);
+                m_Value = m_Blend;
             }
         }
     }
@@ -38,18 +48,29 @@ namespace Brivatia.HDRP
             : base(value, overrideState) { }
 
         /// <summary>
-        /// Blending is delegated to the held value, which builds its culling array from both ends.
-        /// If either end is null, no blend happens.
+        /// Owned by this parameter, so blending never overwrites a shared culling asset.
+        /// </summary>
+        LayerShadowCullingComponent m_Blend;
+
+        /// <summary>
+        /// Blending is delegated to this parameter's own asset, which builds its culling array from
+        /// both ends and becomes the value. If from is null, to is taken as it is; if to is null,
+        /// no blend happens.
         /// </summary>
         public sealed override void Interp(LayerShadowCullingComponent from, LayerShadowCullingComponent to, float t)
         {
             if (to == null || from == null)
             {
+                if (from == null)
+                    m_Value = to;
                 return;
             }
             else
             {
-                m_Value.GenerateShadowCullingArray(from, to, t);
+                if (m_Blend == null)
+                    m_Blend = ScriptableObject.CreateInstance<LayerShadowCullingComponent>();
+                m_Blend.GenerateShadowCullingArray(from, to, t);
+                m_Value = m_Blend;
             }
         }
     }

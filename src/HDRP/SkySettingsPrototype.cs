@@ -150,6 +150,9 @@ namespace Brivatia.HDRP
 			// The step parameters have a minimum of 1, so this reciprocal and the ones below never
 			// divide by zero. For example, 4 steps sends 0.25.
 			m_StylisedSkyMaterial.SetFloat(_FalloffPosterizeStepsRecp, 1.0f / stylisedSkySettings.falloffPosterizeSteps.value);
+			// The gradient's packed coefficients, one column each for a, b, c and d. Without a
+			// gradient the zero matrix is sent, which gives black, as the texture fallbacks do.
+			m_StylisedSkyMaterial.SetMatrix(_PrimaryGradient, stylisedSkySettings.primaryGradient.value != null ? stylisedSkySettings.primaryGradient.value.Packed4x4 : Matrix4x4.zero);
 			m_StylisedSkyMaterial.SetFloat(_GradientSteps, stylisedSkySettings.gradientSteps.value);
 			m_StylisedSkyMaterial.SetFloat(_GradientStepsRecp, 1.0f / stylisedSkySettings.gradientSteps.value);
 			// An unset texture is replaced with the built-in black texture so the shader always
@@ -214,6 +217,7 @@ namespace Brivatia.HDRP
 		static readonly int _FalloffPosterizeOffset = Shader.PropertyToID("_FalloffPosterizeOffset");
 		static readonly int _FalloffPosterizeSteps = Shader.PropertyToID("_FalloffPosterizeSteps");
 		static readonly int _FalloffPosterizeStepsRecp = Shader.PropertyToID("_FalloffPosterizeStepsRecp");
+		static readonly int _PrimaryGradient = Shader.PropertyToID("_PrimaryGradient");
 		static readonly int _GradientSteps = Shader.PropertyToID("_GradientSteps");
 		static readonly int _GradientStepsRecp = Shader.PropertyToID("_GradientStepsRecp");
 		static readonly int _GradientColour = Shader.PropertyToID("_GradientColour");

@@ -25,16 +25,20 @@ namespace Brivatia.HDRP
 
 		/// <summary>
 		/// Besides the normal blend, this pushes the wind values to global shader properties each
-		/// time a volume is applied. Only strength and frequency weights are interpolated here; the
-		/// other values use this component's settings.
+		/// time a volume is applied. Only strength and frequency weights are interpolated here, from
+		/// the state as it was before the normal blend; the other values use this component's
+		/// settings.
 		/// </summary>
 		public override void Override(VolumeComponent state, float interpFactor, bool ignoreOverrideState = false)
 		{
+			float stateStrength = state.parameters[3].GetValue<float>();
+			Vector3 stateFrequencyWeights = state.parameters[1].GetValue<Vector3>();
+
 			base.Override(state, interpFactor, ignoreOverrideState);
 
-			float windX = Mathf.Lerp(state.parameters[3].GetValue<float>(), windStrength.value, interpFactor);
+			float windX = Mathf.Lerp(stateStrength, windStrength.value, interpFactor);
 
-			Vector3 params0 = Vector3.Lerp(state.parameters[1].GetValue<Vector3>(), frequencyWeights.value, interpFactor);
+			Vector3 params0 = Vector3.Lerp(stateFrequencyWeights, frequencyWeights.value, interpFactor);
 			// The three weights go in xyz and the frequency in w.
 			Shader.SetGlobalVector(windFrequencyPropertiesID, new Vector4(params0.x, params0.y, params0.z, windFrequency.value));
 

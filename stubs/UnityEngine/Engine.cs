@@ -143,11 +143,13 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value) { m_Properties[nameID] = value; }
         public void SetVector(int nameID, Vector4 value) { m_Properties[nameID] = value; }
         public void SetTexture(int nameID, Texture value) { m_Properties[nameID] = value; }
+        public void SetMatrix(int nameID, Matrix4x4 value) { m_Properties[nameID] = value; }
 
         public float GetFloat(string name) { return Get<float>(name); }
         public Color GetColor(string name) { return Get<Color>(name); }
         public Vector4 GetVector(string name) { return Get<Vector4>(name); }
         public Texture GetTexture(string name) { return Get<Texture>(name); }
+        public Matrix4x4 GetMatrix(string name) { return Get<Matrix4x4>(name); }
 
         T Get<T>(string name)
         {

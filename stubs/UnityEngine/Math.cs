@@ -169,6 +169,8 @@ namespace UnityEngine
 
         Matrix4x4(SN.Matrix4x4 transposed) { m_Transposed = transposed; }
 
+        public static Matrix4x4 zero { get { return new Matrix4x4(); } }
+
         public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
         {
             m_Transposed = new SN.Matrix4x4(

@@ -233,6 +233,14 @@ namespace UnityEngine
                 CallMessage(value ? "OnEnable" : "OnDisable");
             }
         }
+
+        /// <summary>
+        /// Game objects here are always active, so this follows enabled.
+        /// </summary>
+        public bool isActiveAndEnabled
+        {
+            get { return enabled; }
+        }
     }
 
     public class MonoBehaviour : Behaviour

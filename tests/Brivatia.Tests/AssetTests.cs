@@ -76,13 +76,17 @@ namespace Brivatia.Tests
             volume.primaryGradient.value = target;
             volume.primaryGradient.overrideState = true;
 
+            Host.Blend(defaults, (volume, 0.5f));
             var state = Host.Blend(defaults, (volume, 0.5f));
 
-            Assert.Same(start, state.primaryGradient.value);
-            Assert.Equal(new Vector4(0.75f, 0.75f, 0.5f, 0.5f), start.CoeffRed);
+            // Each frame blends from the unchanged default asset into one the parameter owns.
+            Assert.Equal(new Vector4(0.75f, 0.75f, 0.5f, 0.5f), state.primaryGradient.value.CoeffRed);
+            Assert.Equal(new Vector4(0.5f, 0.5f, 1f, 0f), start.CoeffRed);
             volume.primaryGradient.value = null;
-            Host.Blend(defaults, (volume, 0.5f));
-            Assert.Equal(new Vector4(0.75f, 0.75f, 0.5f, 0.5f), start.CoeffRed);
+            Assert.Same(start, Host.Blend(defaults, (volume, 0.5f)).primaryGradient.value);
+            defaults.primaryGradient.value = null;
+            volume.primaryGradient.value = target;
+            Assert.Same(target, Host.Blend(defaults, (volume, 0.5f)).primaryGradient.value);
         }
 
         [Fact]
@@ -105,11 +109,16 @@ namespace Brivatia.Tests
             volume.shadowCullingParameter.value = Culling((1 << 2, 200f), (1 << 3, 80f));
 
             Host.Blend(defaults, (volume, 0.25f));
+            Host.Blend(defaults, (volume, 0.25f));
 
-            var distances = GameObject.Find("GlobalEnvironmentLight2").GetComponent<Light>().layerShadowCullDistances;
-            Assert.Equal(75f, distances[1]);
-            Assert.Equal(80f, distances[2]);
-            Assert.Equal(20f, distances[3]);
+            var light = GameObject.Find("GlobalEnvironmentLight2").GetComponent<Light>();
+            Assert.Equal(75f, light.layerShadowCullDistances[1]);
+            Assert.Equal(80f, light.layerShadowCullDistances[2]);
+            Assert.Equal(20f, light.layerShadowCullDistances[3]);
+            Assert.Equal(100f, defaults.shadowCullingParameter.value.GetShadowCullDistance(1));
+            defaults.shadowCullingParameter.value = null;
+            Host.Blend(defaults, (volume, 0.25f));
+            Assert.Equal(200f, light.layerShadowCullDistances[2]);
         }
 
         [Fact]
@@ -121,6 +130,8 @@ namespace Brivatia.Tests
             gust.windFrequency.value = 0.05f;
             gust.windStrength.value = 5f;
             gust.windDirection.value = new Vector3(1f, 0f, 0f);
+            gust.windStrength.overrideState = true;
+            gust.frequencyWeights.overrideState = true;
 
             Host.Blend(ScriptableObject.CreateInstance<WindZone>(), (gust, 0.5f));
 

@@ -67,6 +67,7 @@ namespace Brivatia.Tests
             volume.intensity.value = 2f;
             volume.direction.value = new Vector3(0f, 0f, 2f);
             volume.jsShadowCutWidth.value = 100;
+            volume.useContactShadows.value = true;
 
             Host.Blend(defaults, (volume, 0.5f));
 
@@ -81,6 +82,7 @@ namespace Brivatia.Tests
             Assert.Equal(64, hdLightData.jsShadowCutWidth);
             Assert.Equal(2, hdLightData.shadowResolution.level);
             Assert.Equal(1, hdLightData.useContactShadow.level);
+            Assert.True(hdLightData.useContactShadow.@override);
             AssertNear(light.transform.forward, Shader.GetGlobalVector("_GLOBAL_EnvironmentLightDir1"));
             Assert.Equal(light.color, Shader.GetGlobalColor("_GLOBAL_EnvironmentLightCol1"));
         }
@@ -128,6 +130,9 @@ namespace Brivatia.Tests
         public void Settings2ObjectReachesTheSecondLightThroughTheStack()
         {
             var volume = Volume<EnvironmentalLighting2>();
+            // A settings object whose light is unassigned is passed over.
+            volume.settings.value = Settings<EnvironmentalLighting2Asset>(null);
+            Host.Blend(Volume<EnvironmentalLighting2>(), (volume, 1f));
             volume.settings.value = Settings<EnvironmentalLighting2Asset>(ReferenceLight(new Color(1f, 1f, 0f)));
 
             Host.Blend(Volume<EnvironmentalLighting2>(), (volume, 1f));

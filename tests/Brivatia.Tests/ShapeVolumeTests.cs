@@ -19,7 +19,10 @@ namespace Brivatia.Tests
 
         public void Dispose()
         {
-            // The manager leaves the static events, so the next test's manager is the only one.
+            // As with a new scene, the volumes go and the manager leaves the static events, so the
+            // next test's manager is the only one and starts without volumes.
+            foreach (var volume in ShapeVolumeManager.registeredVolumes.ToArray())
+                UnityEngine.Object.DestroyImmediate(volume.gameObject);
             UnityEngine.Object.DestroyImmediate(m_ManagerObj);
             Application.isPlaying = false;
         }
@@ -116,6 +119,26 @@ namespace Brivatia.Tests
             Assert.Empty(ShapeVolumeManager.visibleVolumes);
             Render(sceneView);
             Assert.Equal(new[] { volume }, ShapeVolumeManager.visibleVolumes);
+        }
+
+        [Fact]
+        public void VolumesStayWithTheManagerWhenItIsReEnabledOrASecondOneStarts()
+        {
+            var kept = Add(new Vector3(0f, 0f, 5f));
+            var disabled = Add(new Vector3(0f, 0f, 6f));
+            var manager = m_ManagerObj.GetComponent<ShapeVolumeManager>();
+
+            manager.enabled = false;
+            disabled.enabled = false;
+            manager.enabled = true;
+            Render();
+            Assert.Equal(new[] { kept }, ShapeVolumeManager.visibleVolumes);
+
+            new GameObject("Second Manager").AddComponent<ShapeVolumeManager>();
+            UnityEngine.Object.EndOfFrame();
+            Render();
+            Assert.Same(manager, ShapeVolumeManager.instance);
+            Assert.Equal(new[] { kept }, ShapeVolumeManager.visibleVolumes);
         }
 
         [Fact]

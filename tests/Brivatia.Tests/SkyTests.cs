@@ -23,6 +23,7 @@ namespace Brivatia.Tests
             sky.horizonColour.value = new Color(0.1f, 0.2f, 0.3f);
             sky.cloud2UVs.value = new Vector4(2f, 3f, 4f, 5f);
             sky.groundColourEnabled.value = false;
+            sky.primaryGradient.value = ScriptableObject.CreateInstance<GradientCoefficients>();
             var sun = new GameObject("Sun").AddComponent<Light>();
             sun.transform.forward = new Vector3(0f, -1f, 0f);
             var renderer = Host.CreateSkyRenderer(sky);
@@ -45,6 +46,7 @@ namespace Brivatia.Tests
             Assert.Equal(1f, material.GetFloat("_FalloffPosterizeOffset"));
             Assert.Equal(1f, material.GetFloat("_FalloffPosterizeSteps"));
             Assert.Equal(2f, material.GetFloat("_GradientSteps"));
+            Assert.Equal(sky.primaryGradient.value.Packed4x4, material.GetMatrix("_PrimaryGradient"));
             Assert.Equal(0f, material.GetFloat("_GradientDistortionAmount"));
             Assert.Equal(new Vector4(1f, 1f, 0f, 0f), material.GetVector("_GradientDistortionUVs"));
             Assert.Equal(0f, material.GetFloat("_GroundColourEnabled"));
