@@ -198,7 +198,7 @@ namespace Brivatia
             // distance.
             if (VisibleVolumes.Count > maxVolumes)
             {
-                VisibleVolumes.Sort(CameraDistanceCompararer);
+                VisibleVolumes.Sort(CameraDistanceComparer);
                 // GetRange returns a new list, so the static visibleVolumes reference is replaced
                 // here.
                 VisibleVolumes = VisibleVolumes.GetRange(0, maxVolumes);
@@ -255,7 +255,7 @@ namespace Brivatia
             return 0;
         }
 
-        private int CameraDistanceCompararer(ShapeVolume a, ShapeVolume b)
+        private int CameraDistanceComparer(ShapeVolume a, ShapeVolume b)
         {
             if (currentCamera == null || a == null || b == null)
                 return 0;
