@@ -95,7 +95,7 @@ namespace Brivatia
         {
             // Subtractive volumes carry a negative hardness in data.w, so the sign alone tells the
             // shader to subtract; hardness is never zero, so the sign is never lost.
-            float sub = subtractive ? -hardness : hardness;
+            float signedHardness = subtractive ? -hardness : hardness;
             switch (shape)
             {
                 case Shape.Sphere:
@@ -105,7 +105,7 @@ namespace Brivatia
                     // space, because the manager tests them against the camera frustum in world
                     // coordinates.
                     currentBounds = Bounding.LocalToWorldBounds(transform.localToWorldMatrix, currentBounds);
-                    data.Set(radius, 0, 0, sub);
+                    data.Set(radius, 0, 0, signedHardness);
                     type = 0;
                     break;
 
@@ -113,7 +113,7 @@ namespace Brivatia
                     currentBounds.center = Vector3.zero;
                     currentBounds.size = boxSize;
                     currentBounds = Bounding.LocalToWorldBounds(transform.localToWorldMatrix, currentBounds);
-                    data.Set(boxSize.x, boxSize.y, boxSize.z, sub);
+                    data.Set(boxSize.x, boxSize.y, boxSize.z, signedHardness);
                     // Shader type codes: 0 is a sphere, 1 a rounded box, 2 a sharp box.
                     type = rounded ? 1 : 2;
                     break;

@@ -245,7 +245,7 @@ namespace Brivatia.HDRP
                     // read; matching is by name so this file needs no reference to that type.
                     foreach (var comp in settings.value.GetComponents(typeof(MonoBehaviour)))
                     {
-                        //Check to make sure that the Monobehaoir script type is correct
+                        //Check to make sure that the MonoBehaviour script type is correct
                         if (!comp || comp.GetType().Name != "EnvironmentalLightingAsset")
                             continue;
                         FieldInfo[] fields = comp.GetType().GetFields();
@@ -257,9 +257,9 @@ namespace Brivatia.HDRP
                             // light, is passed over.
                             if (fields[i].FieldType == typeof(Light))
                             {
-                                var parameters = fields[i].GetValue(comp) as Light;
-                                if (parameters)
-                                    SetVolumeParameterValues(parameters);
+                                var light = fields[i].GetValue(comp) as Light;
+                                if (light)
+                                    SetVolumeParameterValues(light);
                             }
                         }
                     }

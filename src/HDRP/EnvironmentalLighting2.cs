@@ -200,34 +200,34 @@ namespace Brivatia.HDRP
                 {
                     m_CachedObjID = settings.value.GetInstanceID();
 
-                    var obs = settings.value.GetComponents<MonoBehaviour>();
-                    foreach (var item in obs)
+                    var components = settings.value.GetComponents<MonoBehaviour>();
+                    foreach (var component in components)
                     {
                         // A component whose script is missing comes back as null.
-                        if (item == null)
+                        if (component == null)
                             continue;
 
-                        var name = item.GetType().Name;
+                        var typeName = component.GetType().Name;
                         // Matched by type name, so this code needs no compile-time reference to
                         // that type.
-                        if (name == "EnvironmentalLighting2Asset")
+                        if (typeName == "EnvironmentalLighting2Asset")
                         {
                             // GetFields returns public fields only. Every public Light field is
                             // copied in turn, so with several such fields the last one read wins,
                             // and their order is not guaranteed.
-                            FieldInfo[] fields = item.GetType().GetFields();
+                            FieldInfo[] fields = component.GetType().GetFields();
 
-                            foreach (var item2 in fields)
+                            foreach (var field in fields)
                             {
-                                if (item2.FieldType == typeof(Light) )
+                                if (field.FieldType == typeof(Light) )
                                 {
-                                    var lightObj = item2.GetValue(item) as Light;
+                                    var light = field.GetValue(component) as Light;
 
                                     // Writes into this component's own parameters, not into the
                                     // blended state that is applied below. A field left
                                     // unassigned, or holding a destroyed light, is passed over.
-                                    if (lightObj)
-                                        SetVolumeParameterValues(lightObj);
+                                    if (light)
+                                        SetVolumeParameterValues(light);
                                 }
                             }
                         }

@@ -80,10 +80,10 @@ namespace Brivatia.HDRP
         {
             // A cosine palette: colour = a + b * cos(2π(c*t + d)), per channel. With the defaults,
             // red at t=0 is 0.5 + 0.5*cos(0) = 1.
-            var b = (CoeffsC * t + CoeffsD) * 6.28318f;
-            var c = new Vector3(Mathf.Cos(b.x), Mathf.Cos(b.y), Mathf.Cos(b.z));
-            var d = CoeffsA + new Vector3(CoeffsB.x * c.x, CoeffsB.y * c.y, CoeffsB.z * c.z);
-            return new Color(d.x, d.y, d.z);
+            var phase = (CoeffsC * t + CoeffsD) * 6.28318f;
+            var cosine = new Vector3(Mathf.Cos(phase.x), Mathf.Cos(phase.y), Mathf.Cos(phase.z));
+            var colour = CoeffsA + new Vector3(CoeffsB.x * cosine.x, CoeffsB.y * cosine.y, CoeffsB.z * cosine.z);
+            return new Color(colour.x, colour.y, colour.z);
         }
 
         /// <summary>
@@ -98,14 +98,14 @@ namespace Brivatia.HDRP
             row1 = Vector4.zero;
             row2 = Vector4.zero;
             row3 = Vector4.zero;
-            var clippy = GUIUtility.systemCopyBuffer;
-            if (String.IsNullOrEmpty(clippy))
+            var clipboard = GUIUtility.systemCopyBuffer;
+            if (String.IsNullOrEmpty(clipboard))
             {
                 return false;
             }
 
-            Debug.Log(@"Parsing gradient values from '" + clippy + @"' ...");
-            var m = matrixParser.Matches(clippy);
+            Debug.Log(@"Parsing gradient values from '" + clipboard + @"' ...");
+            var m = matrixParser.Matches(clipboard);
             // Exactly four bracketed rows are needed: a, b, c and d.
             if (m.Count != 4)
                 return false;

@@ -36,14 +36,14 @@ namespace Brivatia.HDRP
 
 			base.Override(state, interpFactor, ignoreOverrideState);
 
-			float windX = Mathf.Lerp(stateStrength, windStrength.value, interpFactor);
+			float blendedStrength = Mathf.Lerp(stateStrength, windStrength.value, interpFactor);
 
-			Vector3 params0 = Vector3.Lerp(stateFrequencyWeights, frequencyWeights.value, interpFactor);
+			Vector3 blendedFrequencyWeights = Vector3.Lerp(stateFrequencyWeights, frequencyWeights.value, interpFactor);
 			// The three weights go in xyz and the frequency in w.
-			Shader.SetGlobalVector(windFrequencyPropertiesID, new Vector4(params0.x, params0.y, params0.z, windFrequency.value));
+			Shader.SetGlobalVector(windFrequencyPropertiesID, new Vector4(blendedFrequencyWeights.x, blendedFrequencyWeights.y, blendedFrequencyWeights.z, windFrequency.value));
 
 			// x holds the speed and y the blended strength; z and w are zero.
-			Shader.SetGlobalVector(windPropertiesID, new Vector4(windSpeed.value, windX));
+			Shader.SetGlobalVector(windPropertiesID, new Vector4(windSpeed.value, blendedStrength));
 
 			Shader.SetGlobalVector(windDirectionID, new Vector4(windDirection.value.x, windDirection.value.y, windDirection.value.z));
 		}
