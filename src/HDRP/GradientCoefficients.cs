@@ -80,7 +80,7 @@ namespace Brivatia.HDRP
         {
             // A cosine palette: colour = a + b * cos(2π(c*t + d)), per channel. With the defaults,
             // red at t=0 is 0.5 + 0.5*cos(0) = 1.
-            var phase = (CoeffsC * t + CoeffsD) * 6.28318f;
+            var phase = (CoeffsC * t + CoeffsD) * _twoPI;
             var cosine = new Vector3(Mathf.Cos(phase.x), Mathf.Cos(phase.y), Mathf.Cos(phase.z));
             var colour = CoeffsA + new Vector3(CoeffsB.x * cosine.x, CoeffsB.y * cosine.y, CoeffsB.z * cosine.z);
             return new Color(colour.x, colour.y, colour.z);
